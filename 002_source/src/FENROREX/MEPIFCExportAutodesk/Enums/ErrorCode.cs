@@ -1,0 +1,7 @@
+namespace IFCBridge.Enums
+{
+    public enum ErrorCode : long
+    {
+        eNoError = 0,
+    }
+}

@@ -1,0 +1,7 @@
+namespace IFCBridge
+{
+    public abstract class ExportBridge
+    {
+        protected ExportBridge() { }
+    }
+}
