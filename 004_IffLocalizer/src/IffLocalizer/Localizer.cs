@@ -43,7 +43,7 @@ namespace MEPIFCLocalizer
                 m_string_cache = new StringDictionary();
 
                 FileInfo executablePath = new FileInfo(GetType().Assembly.Location);
-                string[] lines = File.ReadAllLines( executablePath.DirectoryName + "\\ui.language" );
+                string[] lines = File.ReadAllLines( Path.Combine(executablePath.DirectoryName, "ui.language") );
                 foreach( string line in lines )
                 {
                     string l = line.Trim();

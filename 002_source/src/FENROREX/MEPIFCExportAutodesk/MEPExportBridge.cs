@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.GraphicsInterface;
 using System.Collections.Generic;
 using Autodesk.Aec;
 using Autodesk.Aec.ApplicationServices;

@@ -24,7 +24,9 @@ namespace MEPIFCExport
 
         public void Initialize()
         {
-            MEPIFCIntegration.Integrator.Instance.Components |= MEPIFCIntegration.ComponentId.MEPModule;
+            MEPIFCIntegration.Integrator.Instance.Components |= MEPIFCIntegration.ComponentId.IFCExport;
+            DevExpress.XtraGrid.Localization.GridLocalizer.Active = new MEPIFCLocalizer.ThisGridLocalizer();
+            DevExpress.XtraEditors.Controls.Localizer.Active = new MEPIFCLocalizer.ThisGlobalLocalizer();
         }
 
         public void Terminate()
@@ -154,15 +156,13 @@ namespace MEPIFCExport
 		public static string DictionariesDat()
 		{
 			FileInfo fi = new FileInfo(Assembly.GetExecutingAssembly().Location);
-			string dictionaries_dat = fi.DirectoryName + @"\" + DictionariesDatFileName;
+			string dictionaries_dat = Path.Combine(fi.DirectoryName, DictionariesDatFileName);
 			string m_dat = dictionaries_dat;
 
 			// Determine Local application directory and check if it's exist
 			string application_data_dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-			string iac_dir = application_data_dir
-				+ @"\" + BelritroFolderName
-				+ @"\" + ApplicationFolderName;
-			string setup_dat = iac_dir + @"\" + DictionariesDatFileName;
+			string iac_dir = Path.Combine(application_data_dir, BelritroFolderName, ApplicationFolderName);
+			string setup_dat = Path.Combine(iac_dir, DictionariesDatFileName);
 			if (!Directory.Exists(iac_dir))
 			{
 				Directory.CreateDirectory(iac_dir);

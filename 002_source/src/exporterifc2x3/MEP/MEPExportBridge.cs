@@ -9,25 +9,17 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Aec;
 using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.Building;
-using Autodesk.Aec.Building.UI;
 using Autodesk.Aec.Building.ApplicationServices;
 using Autodesk.Aec.Building.DatabaseServices;
 
-using Autodesk.Aec.Building.Hvac.ApplicationServices;
 using Autodesk.Aec.Building.Hvac.DatabaseServices;
 
-using Autodesk.Aec.Building.Mep.ApplicationServices;
-using Autodesk.Aec.Building.Mep.DatabaseServices;
 
-using Autodesk.Aec.Building.Pipe.ApplicationServices;
-using Autodesk.Aec.Building.Pipe.DatabaseServices;
 
 using Autodesk.Aec.Modeler;
 
 using IFCBridge;
 using IFCBridge.ZALRIMEX;
-using IFCBridge.ZALRIMEX.AEC;
-using IFCBridge.ZALRIMEX.AEC.Topology;
 
 using IFCKernel;
 using IFCKernel.IFCEnum;

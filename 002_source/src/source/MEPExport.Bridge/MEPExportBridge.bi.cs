@@ -26,16 +26,16 @@ namespace IFCBridge.ZALRIMEX.MEP
                 DataRow[] transformationRows = ((DataTable)ifcPsetDef).Select(
                     String.Format("{0} IN ({1},{2},{3},{4}) ",
                         DictionaryDataTable.ColType,
-                        (short)MEPIFCCommon.Data.PropertyType.Transformation,
-                        (short)MEPIFCCommon.Data.PropertyType.Rotx,
-                        (short)MEPIFCCommon.Data.PropertyType.Roty,
-                        (short)MEPIFCCommon.Data.PropertyType.Rotz));
+                        (short)MEPIFCCommon.Data.PropertyType.Translation,
+                        (short)MEPIFCCommon.Data.PropertyType.RotationAroundX,
+                        (short)MEPIFCCommon.Data.PropertyType.RotationAroundY,
+                        (short)MEPIFCCommon.Data.PropertyType.RotationAroundZ));
                 foreach (DataRow drow in transformationRows)
                 {
                     PropertyType pt = (PropertyType)drow[DictionaryDataTable.ColType];
                     switch (pt)
                     {
-                        case PropertyType.Transformation:
+                        case PropertyType.Translation:
                             try
                             {
                                 string[] exprlist = ifcPsetDef.Translation;
@@ -48,7 +48,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                             {
                             }
                             break;
-                        case PropertyType.Rotx:
+                        case PropertyType.RotationAroundX:
                             try
                             {
                                 string expr = ifcPsetDef.RotationX.Trim();
@@ -63,7 +63,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                             {
                             }
                             break;
-                        case PropertyType.Roty:
+                        case PropertyType.RotationAroundY:
                             try
                             {
                                 string expr = ifcPsetDef.RotationY.Trim();
@@ -78,7 +78,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                             {
                             }
                             break;
-                        case PropertyType.Rotz:
+                        case PropertyType.RotationAroundZ:
                             try
                             {
                                 string expr = ifcPsetDef.RotationZ.Trim();
@@ -110,7 +110,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                     PropertyType pType = (PropertyType)drow[DictionaryDataTable.ColType];
                     switch (pType)
                     {
-                        case PropertyType.PSetName:
+                        case PropertyType.PropertySetName:
                             {
                                 pset.Name = drow[DictionaryDataTable.ColValue].ToString();
                             }

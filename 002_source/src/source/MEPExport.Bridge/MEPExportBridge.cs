@@ -24,17 +24,6 @@ namespace IFCBridge.ZALRIMEX.MEP
 {
     public sealed partial class MEPExportBridge : ExportBridge
     {
-        private static MEPExportOptions m_Options;
-
-        static Database m_db = null;
-        static TransactionManager m_trman = null;
-        static Transaction m_tr = null;
-        static ObjectIdQueue m_mep_objects_to_write;
-        static ObjectIdQueue m_mep_objects_written;
-        static IfcRelContainedInSpatialStructure m_current_spatial_structure = null;
-        static IfcDesign ifcDesign;
-        static MEPIFCCommon.Data.IFCDictionaryDataSet ifcDictionary;
-
         [MTAThread]
         public static ErrorCode Export(MEPExportOptions options)
         {
@@ -111,7 +100,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                     progressMeter.MeterProgress();
                     object obj_out = null;
                     DBObject dbobj = m_tr.GetObject(m_mep_objects_to_write.Dequeue(), OpenMode.ForRead);
-                    Type dbobj_type = dbobj.GetType();
+                    System.Type dbobj_type = dbobj.GetType();
                     if (dbobj_type.IsSubclassOf(typeof(Member)))
                     {
                         Member member_part = (Member)dbobj;

@@ -9,6 +9,7 @@ using Autodesk.AutoCAD.Geometry;
 using AcAp = Autodesk.AutoCAD.ApplicationServices.Application;
 using IFCKernel;
 using IFCKernel.IFCEnum;
+using IFCEnum = IFCKernel.IFCEnum;
 using MEPIFCCommon.Eval;
 using MEPIFCCommon.Data;
 
@@ -165,7 +166,7 @@ namespace IFCBridge.ZALRIMEX.MEP
 							{
 								try
 								{
-									string selectClause = String.Format("{0}={1} AND {2}={3}", DictionaryDataTable.ColType, (short)DataType.PropertySetDataField, DictionaryDataTable.ColIndex, cc.NodeId);
+									string selectClause = String.Format("{0}={1} AND {2}={3}", DictionaryDataTable.ColType, (short)PropertyType.Port, DictionaryDataTable.ColIndex, cc.NodeId);
 									DataRow[] rows = ifcPropSetDefinition.Select(selectClause);
 									Regex regex1 = new Regex(@"(?:Port\[)(\d+)(?:\]\.)(\w+)");
 									foreach (DataRow row in rows)
@@ -367,7 +368,7 @@ namespace IFCBridge.ZALRIMEX.MEP
 						{
 							try
 							{
-								string selectClause = String.Format("{0}={1} AND {2}={3}", DictionaryDataTable.ColType, (short)DataType.PropertySetDataField, DictionaryDataTable.ColIndex, cc.NodeId);
+								string selectClause = String.Format("{0}={1} AND {2}={3}", DictionaryDataTable.ColType, (short)PropertyType.Port, DictionaryDataTable.ColIndex, cc.NodeId);
 								DataRow[] rows = ifcPropSetDefinition.Select(selectClause);
 								Regex regex1 = new Regex(@"(?:Port\[)(\d+)(?:\]\.)(\w+)");
 								foreach (DataRow row in rows)

@@ -8,11 +8,11 @@ using Htg = Autodesk.Aec.Building.Hvac;
 using MepInt = MEPIFCCommon;
 using AOd = IFCBridge.ZALRIMEX;
 using AOdDbs = Autodesk.Aec.Building.DatabaseServices;
-using AOdGeo = Autodesk.Aec.Geometry;
 using AOdSet = Autodesk.Aec.Building.ApplicationServices;
 using Modeler = Autodesk.Aec.Modeler;
 using Aec = Autodesk.Aec;
 using IFCKernel;
+using IFCEnum = IFCKernel.IFCEnum;
 
 namespace IFCBridge.ZALRIMEX.MEP {
     ///======================================================

@@ -8,8 +8,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.ApplicationServices;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
-using Autodesk.AutoCAD.GraphicsSystem;
-using Autodesk.AutoCAD.Windows;
 using AcApp = Autodesk.AutoCAD.ApplicationServices.Application;
 
 using Autodesk.Windows;
@@ -18,7 +16,6 @@ using Autodesk.AutoCAD.Ribbon;
 using System.Windows.Media.Imaging;
 
 using RibbonTab = Autodesk.Windows.RibbonTab;
-using RibbonTabCollection = Autodesk.Windows.RibbonTabCollection;
 
 using System.Windows.Controls;
 using System.Windows;

@@ -11,13 +11,12 @@ using ADG = Autodesk.AutoCAD.Geometry;
 using ADAEC = Autodesk.Aec;
 
 using IFCKernel;
+using IFCEnum = IFCKernel.IFCEnum;
 
 using MEPIFCCommon;
 using MEPIFCCommon.Data;
 using MEPIFCIntegration;
 using IFCBridge.ZALRIMEX;
-using IFCBridge.ZALRIMEX.Planning;
-using IFCBridge.ZALRIMEX.Shared;
 
 namespace IFCBridge.ZALRIMEX.MEP
 {

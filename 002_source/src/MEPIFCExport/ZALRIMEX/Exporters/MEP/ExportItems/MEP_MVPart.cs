@@ -4,16 +4,12 @@ using AcApplication = Autodesk.AutoCAD.ApplicationServices.Application;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.Colors;
 using Autodesk.Aec.Building.DatabaseServices;
 using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.Building.ApplicationServices;
 // == IfcEngine
 using IFCKernel;
 using IFCKernel.IFCEnum;
-using IFCKernel.IFCStructures;
-using IFCKernel.IFCSiteStructure;
-using IFCKernel.Tool;
 // == Data
 using MEPIFCCommon.Data;
 // == Localization
