@@ -37,9 +37,9 @@ namespace MEPIFCExport.Tests
         }
 
         /// <summary>Opens a drawing made of the given objects (profiles R 300x200 and C 50, systems Air and Water).</summary>
-        public static Document Open(string objects, string units = "UnitType=\"Metric\" LinearUnit=\"Millimeter\"")
+        public static Document Open(string objects, string units = "UnitType=\"Metric\" LinearUnit=\"Millimeter\"", string name = null)
         {
-            return HostApplication.Open(File("drawing" + Guid.NewGuid().ToString("N") + ".xml",
+            return HostApplication.Open(File(name ?? "drawing" + Guid.NewGuid().ToString("N") + ".xml",
                 "<Drawing " + units + "><Profile Name=\"R\" Shape=\"Rectangular\" Width=\"300\" Height=\"200\"/>" +
                 "<Profile Name=\"C\" Shape=\"Circular\" Width=\"50\"/><Style Name=\"Duct\" Profile=\"R\"/><Style Name=\"Pipe\" Profile=\"C\"/>" +
                 "<System Name=\"Air\"/><System Name=\"Water\"/>" + objects + "</Drawing>"));

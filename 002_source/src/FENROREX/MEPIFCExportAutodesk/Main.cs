@@ -55,7 +55,7 @@ namespace MEPIFCExport
                 // Create save file dialog
                 SaveFileDialog sfd = new SaveFileDialog();
                 sfd.Title = MEPIFCLocalizer.Localizer.Instance.GetLocalizedString("Dialog.SaveIFCFile.Caption");
-                sfd.FileName = mDatabase.Filename.ToLower().Replace(".dwg", ".ifc");
+                sfd.FileName = Path.ChangeExtension(mDatabase.Filename, ".ifc");
                 sfd.Filter = MEPIFCLocalizer.Localizer.Instance.GetLocalizedString("Filter.IFCFiles");
                 sfd.FilterIndex = 1;
                 sfd.DefaultExt = "ifc";

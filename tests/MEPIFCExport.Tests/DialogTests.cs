@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -13,7 +14,7 @@ using Xunit;
 
 namespace MEPIFCExport.Tests
 {
-    public class OptionsDialogTests
+    public class DialogTests
     {
         static readonly string A = Host.File("a.xml", "<IFCDictionaryDataSet><DictionaryDataTable partid=\"X\"/></IFCDictionaryDataSet>");
         const string B = "/dictionaries/b.xml", C = "/dictionaries/c.xml";
@@ -62,8 +63,8 @@ namespace MEPIFCExport.Tests
             controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
         }
 
-        /// <summary>Runs IFCExportOptions as the host does; each step runs once its condition holds (dialogs it opens stay open meanwhile).</summary>
-        static void RunOptions(params (Func<bool> ready, Action act)[] steps)
+        /// <summary>Runs the command as the host does; each step runs once its condition holds (dialogs it opens stay open meanwhile).</summary>
+        static void Run(string command, params (Func<bool> ready, Action act)[] steps)
         {
             Host.OnSta(() =>
             {
@@ -76,10 +77,10 @@ namespace MEPIFCExport.Tests
                         if (DateTime.Now > deadline)
                             Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close());
                         else if (next < steps.Length && steps[next].ready())
-                            Options.BeginInvoke(steps[next++].act); // the tick returns while the step's dialogs are open
+                            Application.OpenForms.Cast<Form>().Last().BeginInvoke(steps[next++].act); // the tick returns while the step's dialogs are open
                     };
                     timer.Start();
-                    HostApplication.RunCommand("IFCExportOptions");
+                    HostApplication.RunCommand(command);
                 }
                 Assert.Equal(steps.Length, next);
             });
@@ -91,7 +92,7 @@ namespace MEPIFCExport.Tests
         public void Options_MovesRemovesAddsAndOkSavesTheList()
         {
             SaveList(B, C, "/dictionaries/d.xml");
-            RunOptions(
+            Run("IFCExportOptions",
                 (DialogShown, () => { Click("MoveUpBtn", 1); Click("RemoveDictionaryBtn", 2); Click("MoveDownBtn", 0); Click("AddDictionaryBtn"); }),
                 (() => Other("Open") != null, () => ChooseFile(A)),
                 (() => Options.Visible && Other("Open") == null, () => Part<Button>(Options, "OkBtn").PerformClick()));
@@ -103,7 +104,7 @@ namespace MEPIFCExport.Tests
         {
             string notADictionary = Host.File("list.xml", "<DictionariesList><DictionaryDataTable/></DictionariesList>");
             SaveList(A, B);
-            RunOptions(
+            Run("IFCExportOptions",
                 (DialogShown, () => Click("AddDictionaryBtn")),
                 (() => Other("Open") != null, () => ChooseFile(notADictionary)),
                 (() => Other("Warning") != null, () => Other("Warning").Close()),
@@ -117,6 +118,20 @@ namespace MEPIFCExport.Tests
                 }));
             Assert.Equal(new[] { A, B }, SavedList());
             Assert.Equal(2, Main.m_Dictionaries.Rows.Count);
+        }
+
+        [Fact]
+        public void ExportCommand_ProposesTheDrawingsPathWithTheIfcExtension_AndWritesThere()
+        {
+            SaveList(A);
+            Directory.CreateDirectory(Path.Combine(Host.Folder, "Plans"));
+            string drawing = Host.Open("<Duct Handle=\"10\" Style=\"Duct\" Domain=\"DomainHvac\" Length=\"1000\"><Line Start=\"0,0,0\" End=\"1000,0,0\"/></Duct>",
+                name: Path.Combine("Plans", "plan.dwg")).Database.Filename;
+            string text = File.ReadAllText(drawing);
+            Run("IFCExportMEP", (() => Other("Export MEP objects to IFC") != null, () =>
+                All(Other("Export MEP objects to IFC")).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick()));
+            Assert.Equal(text, File.ReadAllText(drawing));
+            Assert.Contains("IFCFLOWSEGMENT(", File.ReadAllText(Path.Combine(Host.Folder, "Plans", "plan.ifc")));
         }
     }
 }
