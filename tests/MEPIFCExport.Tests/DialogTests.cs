@@ -60,7 +60,13 @@ namespace MEPIFCExport.Tests
             List<Control> controls = All(dialog).ToList();
             Label label = controls.OfType<Label>().First(l => l.Text.StartsWith("File name"));
             controls.OfType<ComboBox>().OrderBy(c => Math.Abs(c.Top - label.Top)).First().Text = file;
-            controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+            Press(dialog, "Open");
+        }
+
+        /// <summary>Clicks the dialog's button that has the given text.</summary>
+        static void Press(Form dialog, string button)
+        {
+            All(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
         }
 
         /// <summary>Runs the command as the host does; each step runs once its condition holds (dialogs it opens stay open meanwhile).</summary>
@@ -128,8 +134,7 @@ namespace MEPIFCExport.Tests
             string drawing = Host.Open("<Duct Handle=\"10\" Style=\"Duct\" Domain=\"DomainHvac\" Length=\"1000\"><Line Start=\"0,0,0\" End=\"1000,0,0\"/></Duct>",
                 name: Path.Combine("Plans", "plan.dwg")).Database.Filename;
             string text = File.ReadAllText(drawing);
-            Run("IFCExportMEP", (() => Other("Export MEP objects to IFC") != null, () =>
-                All(Other("Export MEP objects to IFC")).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick()));
+            Run("IFCExportMEP", (() => Other("Export MEP objects to IFC") != null, () => Press(Other("Export MEP objects to IFC"), "Save")));
             Assert.Equal(text, File.ReadAllText(drawing));
             Assert.Contains("IFCFLOWSEGMENT(", File.ReadAllText(Path.Combine(Host.Folder, "Plans", "plan.ifc")));
         }
