@@ -13,32 +13,31 @@ namespace IFCKernel.IFCEnum
     public enum IfcTrimmingPreferenceEnum { PARAMETER }
     public enum IfcFlowDirectionEnum { SOURCE, SINK, [Step("SOURCEANDSINK")] BIDIRECTIONAL }
 
-    public enum IfcDuctSegmentTypeEnum { RIGIDSEGMENT }
+    public enum IfcDuctSegmentTypeEnum { RIGIDSEGMENT, FLEXIBLESEGMENT }
     public enum IfcPipeSegmentTypeEnum { RIGIDSEGMENT, [Step("NOTDEFINED")] NOTKNOWN }
     public enum IfcDuctFittingTypeEnum { BEND, EXIT, JUNCTION, OBSTRUCTION, TRANSITION, USERDEFINED, [Step("USERDEFINED")] TEE, [Step("USERDEFINED")] OFFSET }
     public enum IfcPipeFittingTypeEnum { BEND, CONNECTOR, EXIT, JUNCTION, OBSTRUCTION, TRANSITION, USERDEFINED }
     public enum IfcAirTerminalTypeEnum { GRILLE, REGISTER, DIFFUSER, USERDEFINED }
     public enum IfcElectricApplianceTypeEnum { DISHWASHER, WASHINGMACHINE }
-    public enum IfcSanitaryTerminalTypeEnum { BATH, SHOWER, SINK, SANITARYFOUNTAIN, URINAL, WCSEAT, USERDEFINED }
-    public enum IfcWasteTerminalTypeEnum { ROOFDRAIN, USERDEFINED }
-    public enum IfcFireSuppressionTerminalTypeEnum { HOSEREEL, SPRINKLER }
+    public enum IfcSanitaryTerminalTypeEnum { BATH, SHOWER, SINK, SANITARYFOUNTAIN, TOILETPAN, URINAL, WCSEAT, USERDEFINED }
+    public enum IfcWasteTerminalTypeEnum { FLOORWASTE, ROOFDRAIN, USERDEFINED }
+    public enum IfcFireSuppressionTerminalTypeEnum { SPRINKLER }
     public enum IfcDamperTypeEnum { USERDEFINED }
     public enum IfcValveTypeEnum { CHECK, FAUCET, PRESSUREREDUCING, SAFETYCUTOFF, STEAMTRAP, USERDEFINED }
-    public enum IfcCompressorTypeEnum { USERDEFINED }
     public enum IfcFanTypeEnum { PROPELLORAXIAL, USERDEFINED }
     public enum IfcPumpTypeEnum { USERDEFINED }
     public enum IfcTankTypeEnum { USERDEFINED }
     public enum IfcFilterTypeEnum { STRAINER, WATERFILTER, USERDEFINED }
     public enum IfcDuctSilencerTypeEnum { USERDEFINED }
-    public enum IfcBoilerTypeEnum { WATER }
+    public enum IfcBoilerTypeEnum { WATER, USERDEFINED }
     public enum IfcChillerTypeEnum { USERDEFINED }
     public enum IfcCoilTypeEnum { USERDEFINED }
     public enum IfcCondenserTypeEnum { USERDEFINED }
     public enum IfcCoolingTowerTypeEnum { USERDEFINED }
+    public enum IfcElectricMotorTypeEnum { USERDEFINED }
     public enum IfcHeatExchangerTypeEnum { USERDEFINED }
     public enum IfcHumidifierTypeEnum { USERDEFINED }
     public enum IfcSpaceHeaterTypeEnum { UNITHEATER, USERDEFINED }
     public enum IfcUnitaryEquipmentTypeEnum { AIRHANDLER, USERDEFINED }
-    public enum IfcDistributionChamberElementTypeEnum { MANHOLE }
     public enum IfcFlowInstrumentTypeEnum { PRESSUREGAUGE, THERMOMETER, USERDEFINED }
 }

@@ -249,7 +249,6 @@ namespace IFCKernel
     public class IfcFlowStorageDevice : IfcDistributionFlowElement { }
     public class IfcFlowTreatmentDevice : IfcDistributionFlowElement { }
     public class IfcEnergyConversionDevice : IfcDistributionFlowElement { }
-    public class IfcDistributionChamberElement : IfcDistributionFlowElement { }
     public class IfcDistributionControlElement : IfcDistributionElement { string controlElementId; }
     public abstract class IfcPort : IfcProduct { }
     public class IfcDistributionPort : IfcPort { public IfcFlowDirectionEnum? FlowDirection; }

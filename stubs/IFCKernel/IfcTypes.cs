@@ -50,7 +50,6 @@ namespace IFCKernel
     public class IfcFireSuppressionTerminalType : IfcFlowTerminalType { public IfcFireSuppressionTerminalTypeEnum PredefinedType; }
     public class IfcDamperType : IfcFlowControllerType { public IfcDamperTypeEnum PredefinedType; }
     public class IfcValveType : IfcFlowControllerType { public IfcValveTypeEnum PredefinedType; }
-    public class IfcCompressorType : IfcFlowMovingDeviceType { public IfcCompressorTypeEnum PredefinedType; }
     public class IfcFanType : IfcFlowMovingDeviceType { public IfcFanTypeEnum PredefinedType; }
     public class IfcPumpType : IfcFlowMovingDeviceType { public IfcPumpTypeEnum PredefinedType; }
     public class IfcTankType : IfcFlowStorageDeviceType { public IfcTankTypeEnum PredefinedType; }
@@ -61,11 +60,11 @@ namespace IFCKernel
     public class IfcCoilType : IfcEnergyConversionDeviceType { public IfcCoilTypeEnum PredefinedType; }
     public class IfcCondenserType : IfcEnergyConversionDeviceType { public IfcCondenserTypeEnum PredefinedType; }
     public class IfcCoolingTowerType : IfcEnergyConversionDeviceType { public IfcCoolingTowerTypeEnum PredefinedType; }
+    public class IfcElectricMotorType : IfcEnergyConversionDeviceType { public IfcElectricMotorTypeEnum PredefinedType; }
     public class IfcHeatExchangerType : IfcEnergyConversionDeviceType { public IfcHeatExchangerTypeEnum PredefinedType; }
     public class IfcHumidifierType : IfcEnergyConversionDeviceType { public IfcHumidifierTypeEnum PredefinedType; }
     public class IfcSpaceHeaterType : IfcEnergyConversionDeviceType { public IfcSpaceHeaterTypeEnum PredefinedType; }
     public class IfcUnitaryEquipmentType : IfcEnergyConversionDeviceType { public IfcUnitaryEquipmentTypeEnum PredefinedType; }
-    public class IfcDistributionChamberElementType : IfcDistributionFlowElementType { public IfcDistributionChamberElementTypeEnum PredefinedType; }
     public class IfcFlowInstrumentType : IfcDistributionControlElementType { public IfcFlowInstrumentTypeEnum PredefinedType; }
 
     // ---- property sets: named after the class; addProperty(Property, value) names the property after the member.

@@ -64,7 +64,7 @@ namespace MEPIFCExport.Tests
         }
 
         [Fact]
-        public void DictionaryRows_BadTranslationGivesZeros_IncompleteRowsAreSkipped_UnknownValueTypeIsUntyped_DeletionClearsFlags()
+        public void DictionaryRows_BadTranslationGivesZeros_IncompleteRowsAreSkipped_UnknownValueTypeIsUntypedAndSaved_DeletionClearsFlags()
         {
             var dictionary = new IFCDictionaryDataSet();
             dictionary.Load(File("rows.xml", Table(Part, Row("Translation", "Translation", "[1],[2]"),
@@ -74,6 +74,11 @@ namespace MEPIFCExport.Tests
             Assert.Equal(new[] { "0", "0", "0" }, table.Translation);
             Assert.Equal(2, table.Rows.Count);
             Assert.Equal(IFCKernel.IfcValue.ValueType.Nt, (IFCKernel.IfcValue.ValueType)table.Rows[1][DictionaryDataTable.ColValueType]);
+            string saved = Host.File("rows-saved.xml", "");
+            dictionary.Save(saved);
+            var reloaded = new IFCDictionaryDataSet();
+            reloaded.Load(saved);
+            Assert.Equal("Odd", reloaded.Lookup(Part).Rows[1][DictionaryDataTable.ColName]);
             table.Rows[0].Delete();
             Assert.False(table.HasTranslation);
         }

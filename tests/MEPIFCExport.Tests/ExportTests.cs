@@ -1,6 +1,10 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using Autodesk.AutoCAD.Geometry;
+using IFCBridge.ZALRIMEX;
 using IFCBridge.ZALRIMEX.MEP;
+using IFCKernel;
 using MEPIFCCommon.Data;
 using Xunit;
 using Domain = Autodesk.Aec.Building.DatabaseServices.Domain;
@@ -94,6 +98,7 @@ namespace MEPIFCExport.Tests
             Assert.Matches(@"=IFCDUCTFITTINGTYPE\(.*'Bend'.*\.BEND\.\);", ifc);
             Assert.Matches(@"=IFCPIPEFITTINGTYPE\(.*'Elbow'.*\.BEND\.\);", ifc);
             Assert.Matches(@"=IFCAIRTERMINALTYPE\(.*'Diffuser'.*\.DIFFUSER\.\);", ifc);
+            Assert.Matches(@"=IFCDUCTSEGMENTTYPE\(.*'Flex'.*\.FLEXIBLESEGMENT\.\);", ifc);
             Assert.Contains("'ArchiCAD_Bend'", ifc);
             Assert.Contains("'BendRadius',$,IFCLENGTHMEASURE(450.)", ifc);
             Assert.Contains("'AirFlow',$,IFCVOLUMETRICFLOWRATEMEASURE(1.)", ifc);
@@ -103,6 +108,50 @@ namespace MEPIFCExport.Tests
             Assert.Equal(5, Count(ifc, "IFCRELCONNECTSPORTS"));
             Assert.Contains("Pairing ports...", output);
             Assert.EndsWith("END-ISO-10303-21;", ifc.TrimEnd());
+        }
+
+        [Fact]
+        public void Export_GivesEachKindOfFittingAndPartItsIfcType()
+        {
+            string[] kinds =
+            {
+                "ReducerConical DUCTFITTING TRANSITION", "ThreeWayTee DUCTFITTING JUNCTION", "RatheredCross DUCTFITTING JUNCTION",
+                "RatheredTeeSameSize DUCTFITTING JUNCTION", "Water_Softener FILTER USERDEFINED", "Boiler BOILER USERDEFINED",
+                "Instantaneous_Water_Heater BOILER WATER", "Motor ELECTRICMOTOR USERDEFINED", "Pump PUMP USERDEFINED",
+                "Cartridge_Pump PUMP USERDEFINED", "Non_Spring_Loaded_Damper DAMPER USERDEFINED", "Sprinkler FIRESUPPRESSIONTERMINAL SPRINKLER",
+                "Floor_Drain WASTETERMINAL FLOORWASTE", "Urinal SANITARYTERMINAL URINAL", "Laundry_Tray SANITARYTERMINAL SINK",
+                "Pedestal_Water_Closet SANITARYTERMINAL TOILETPAN", "Pipe_Water_Closet SANITARYTERMINAL TOILETPAN", "Wall_Water_Closet SANITARYTERMINAL TOILETPAN"
+            };
+            string objects = "", tables = "";
+            for (int i = 0; i < kinds.Length; i++)
+            {
+                string type = kinds[i].Split(' ')[0], element = kinds[i].Contains("DUCTFITTING") ? "DuctFitting" : "MultiViewPart";
+                objects += $"<{element} Handle=\"{30 + i}\" Style=\"{type}\" Domain=\"DomainPiping\" PartType=\"{type}\">" +
+                    Field("Class", type, "TextString", "GbClass") + Field("Name", type, "TextString", "PropertyRecordName") +
+                    Field("Model", type, "TextString", "PropertyRecordMakerModelInCatalog") + $"</{element}>";
+                tables += Table(IFCDictionaryDataSet.GenerateProxyTableName((int)Domain.DomainPiping, (int)System.Enum.Parse(typeof(PartType), type)).ToString(),
+                    Row("PropertySetName", "PropertySetName", type));
+            }
+            Host.Open(objects);
+
+            string ifc = Export(Dictionary(tables), out string output);
+
+            foreach (string kind in kinds)
+                Assert.Matches($@"=IFC{kind.Split(' ')[1]}TYPE\(.*'{kind.Split(' ')[0]}'.*\.{kind.Split(' ')[2]}\.\);", ifc);
+            Assert.Equal(new[] { 1, 3, 2, 1, 7 }, new[] { "IFCFLOWTREATMENTDEVICE", "IFCENERGYCONVERSIONDEVICE", "IFCFLOWMOVINGDEVICE", "IFCFLOWCONTROLLER", "IFCFLOWTERMINAL" }.Select(e => Count(ifc, e)));
+        }
+
+        [Fact]
+        public void Placement_RelativeToAnother_ResolvesToItsPlaceInTheDrawing()
+        {
+            IfcLocalPlacement Placement(IfcLocalPlacement relativeTo, double x, double y, double refX, double refY)
+            {
+                return new IfcLocalPlacement { PlacementRelTo = relativeTo, RelativePlacement = new IfcAxis2Placement3D {
+                    Location = new IfcCartesianPoint(new[] { x, y, 0 }), Axis = new IfcDirection(new[] { 0, 0, 1.0 }), RefDirection = new IfcDirection(new[] { refX, refY, 0 }) } };
+            }
+            Matrix3d matrix = ZALRIMEXBridgeUtilities.resolveTransformation(Placement(Placement(null, 10, 0, 0, 1), 1, 0, 1, 0));
+            Assert.Equal(new[] { 10, 1, 0.0 }, matrix.CoordinateSystem3d.Origin.ToArray());
+            Assert.Equal(new[] { 0, 1, 0.0 }, matrix.CoordinateSystem3d.Xaxis.ToArray());
         }
 
         [Fact]

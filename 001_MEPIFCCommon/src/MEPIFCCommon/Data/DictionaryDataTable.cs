@@ -428,7 +428,7 @@ namespace MEPIFCCommon.Data
                } else {
                   writer.WriteAttributeString("value", string.Empty);
                }
-               writer.WriteAttributeString("valuetype", System.Enum.GetName(typeof(IfcValue.ValueType), valueType).Substring(3));
+               writer.WriteAttributeString("valuetype", System.Enum.GetName(typeof(IfcValue.ValueType), valueType).Substring(valueType == IfcValue.ValueType.Nt ? 0 : 3));
             
                writer.WriteEndElement();
             }

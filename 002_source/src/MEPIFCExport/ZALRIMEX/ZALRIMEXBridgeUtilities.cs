@@ -50,16 +50,16 @@ namespace IFCBridge.ZALRIMEX
                 Vector3d Local_Normal = z.CrossProduct(Local_RefDirection);
                 Local_Normal = Local_Normal.GetNormal();
 
-                Local_LocationXYZ.TransformBy(ocsMatrix);
-                Local_RefDirection.TransformBy(ocsMatrix);
-                Local_Normal.TransformBy(ocsMatrix);
-                z.TransformBy(ocsMatrix);
+                Local_LocationXYZ = Local_LocationXYZ.TransformBy(ocsMatrix);
+                Local_RefDirection = Local_RefDirection.TransformBy(ocsMatrix);
+                Local_Normal = Local_Normal.TransformBy(ocsMatrix);
+                z = z.TransformBy(ocsMatrix);
 
                 ocsMatrix = Matrix3d.AlignCoordinateSystem(
-                    ocsMatrix.CoordinateSystem3d.Origin, //fromBaseCoordinateSystem.Origin
-                    ocsMatrix.CoordinateSystem3d.Xaxis, //fromVectorX
-                    ocsMatrix.CoordinateSystem3d.Yaxis, //fromVectorY
-                    ocsMatrix.CoordinateSystem3d.Zaxis, //fromVectorZ
+                    Point3d.Origin, //fromBaseCoordinateSystem.Origin
+                    Vector3d.XAxis, //fromVectorX
+                    Vector3d.YAxis, //fromVectorY
+                    Vector3d.ZAxis, //fromVectorZ
                     Local_LocationXYZ, //toBaseCoordinateSystem.Origin
                     Local_RefDirection, //toVectorX
                     Local_Normal, //toVectorY

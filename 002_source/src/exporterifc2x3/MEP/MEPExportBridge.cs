@@ -40,7 +40,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                 case Autodesk.Aec.Building.DatabaseServices.Type.OffsetReducerRectangular:
                     return processDuctFitting(
                         fitting
-                        , IfcDuctFittingTypeEnum.JUNCTION
+                        , IfcDuctFittingTypeEnum.TRANSITION
                         , drec
                         , ifcPsetDef
                         , visualize);
@@ -61,21 +61,21 @@ namespace IFCBridge.ZALRIMEX.MEP
                 case Autodesk.Aec.Building.DatabaseServices.Type.ThreeWayTee:
                     return processDuctFitting(
                         fitting
-                        , IfcDuctFittingTypeEnum.OBSTRUCTION
+                        , IfcDuctFittingTypeEnum.JUNCTION
                         , drec
                         , ifcPsetDef
                         , visualize);
                 case Autodesk.Aec.Building.DatabaseServices.Type.RatheredCross:
                     return processDuctFitting(
                         fitting
-                        , IfcDuctFittingTypeEnum.EXIT
+                        , IfcDuctFittingTypeEnum.JUNCTION
                         , drec
                         , ifcPsetDef
                         , visualize);
                 case Autodesk.Aec.Building.DatabaseServices.Type.RatheredTeeSameSize:
                     return processDuctFitting(
                         fitting
-                        , IfcDuctFittingTypeEnum.TRANSITION
+                        , IfcDuctFittingTypeEnum.JUNCTION
                         , drec
                         , ifcPsetDef
                         , visualize);

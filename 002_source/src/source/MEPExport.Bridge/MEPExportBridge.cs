@@ -207,7 +207,8 @@ namespace IFCBridge.ZALRIMEX.MEP
                     sw.Close();
                 try
                 {
-                    System.IO.File.Delete(m_Options.FileName);
+                    if (null != fs)
+                        System.IO.File.Delete(m_Options.FileName);
                 }
                 catch { }
             }

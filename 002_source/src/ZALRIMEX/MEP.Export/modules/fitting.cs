@@ -42,8 +42,8 @@ namespace IFCBridge.ZALRIMEX.MEP {
             foreach (Bim.DatabaseServices.ConnectionComponentMember part in fitting.ConnectionComponentMembers)
                 if (part.NodeId > 0) {
                     Bim.DatabaseServices.ProfileDefinition profile = (Bim.DatabaseServices.ProfileDefinition)m_tr.GetObject(part.ProfileId, OpenMode.ForRead);
-                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Height, profile.NominalWidth);
-                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Width, profile.NominalHeight);
+                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Height, profile.NominalHeight);
+                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Width, profile.NominalWidth);
                     fitting.GetObjectsAtConnectionComponent(part);
               }
             ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Reference, drec.DataFields.FindByContext(Bim.DatabaseServices.Context.kGeneralTechnical).ValueString);
@@ -176,8 +176,8 @@ namespace IFCBridge.ZALRIMEX.MEP {
             foreach (Bim.DatabaseServices.ConnectionComponentMember part in fitting.ConnectionComponentMembers)
                 if (part.NodeId > 0) {
                     Bim.DatabaseServices.ProfileDefinition profile = (Bim.DatabaseServices.ProfileDefinition)m_tr.GetObject(part.ProfileId, OpenMode.ForRead);
-                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Height, profile.NominalWidth);
-                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Width, profile.NominalHeight);
+                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Height, profile.NominalHeight);
+                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Width, profile.NominalWidth);
                     fitting.GetObjectsAtConnectionComponent(part);
                 }
             ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Reference, drec.DataFields.FindByContext(Bim.DatabaseServices.Context.kGeneralTechnical).ValueString);
@@ -217,8 +217,8 @@ namespace IFCBridge.ZALRIMEX.MEP {
                 fitting.GetObjectsAtConnectionComponent(part);
                 if (part.NodeId > 0) {
                     Bim.DatabaseServices.ProfileDefinition profile = (Bim.DatabaseServices.ProfileDefinition)m_tr.GetObject(part.ProfileId, OpenMode.ForRead);
-                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Height, profile.NominalWidth);
-                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Width, profile.NominalHeight);
+                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Height, profile.NominalHeight);
+                    ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Width, profile.NominalWidth);
                 }
             }
             ductFittingCommon.addProperty(Pset_DuctFittingTypeCommon.Property.Reference, drec.DataFields.FindByContext(Bim.DatabaseServices.Context.kGeneralTechnical).ValueString);

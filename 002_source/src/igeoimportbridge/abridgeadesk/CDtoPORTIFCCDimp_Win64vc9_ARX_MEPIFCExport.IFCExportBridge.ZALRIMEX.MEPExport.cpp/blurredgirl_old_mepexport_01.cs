@@ -42,7 +42,7 @@ namespace IFCBridge.ZALRIMEX.MEP
             var ductSegmentTypeRelDefinesByType = ifcDesign.buyRoot<IFCKernel.IfcRelDefinesByType>();
             ductSegmentTypeRelDefinesByType.RelatingType = ifcDuctSegmentType;
             ductSegmentTypeRelDefinesByType.RelatedObjects.Add(ductFlexSegment);
-            ifcDuctSegmentType.PredefinedType = IFCKernel.IFCEnum.IfcDuctSegmentTypeEnum.RIGIDSEGMENT;
+            ifcDuctSegmentType.PredefinedType = IFCKernel.IFCEnum.IfcDuctSegmentTypeEnum.FLEXIBLESEGMENT;
             ifcDuctSegmentType.Name = ductFlexStyle.Name;
             var pset_DuctSegmentTypeCommon = ifcDesign.buyRoot<IFCKernel.Pset_DuctSegmentTypeCommon>();
             pset_DuctSegmentTypeCommon.addProperty(IFCKernel.Pset_DuctSegmentTypeCommon.Property.Shape, IFCKernel.Pset_DuctSegmentTypeCommon.Shape.Flat_Oval);

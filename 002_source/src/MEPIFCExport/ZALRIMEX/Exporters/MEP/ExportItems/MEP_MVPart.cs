@@ -30,9 +30,10 @@ namespace IFCBridge.ZALRIMEX.MEP
             switch (mvpart.PartType)
             {
                 case Autodesk.Aec.Building.DatabaseServices.Type.Boiler:
-                    pElement = ifcDesign.buyRoot<IfcDistributionChamberElement>();
-                    pElementType = ifcDesign.buyRoot<IfcDistributionChamberElementType>();
-                    (pElementType as IfcDistributionChamberElementType).PredefinedType = IfcDistributionChamberElementTypeEnum.MANHOLE;
+                    pElement = ifcDesign.buyRoot<IfcEnergyConversionDevice>();
+                    pElementType = ifcDesign.buyRoot<IfcBoilerType>();
+                    (pElementType as IfcBoilerType).PredefinedType = IfcBoilerTypeEnum.USERDEFINED;
+                    pElementType.ElementType = "USERDEFINED";
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Condensing_Unit:
                     pElement = ifcDesign.buyRoot<IfcEnergyConversionDevice>();
@@ -110,8 +111,8 @@ namespace IFCBridge.ZALRIMEX.MEP
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Cartridge_Pump:
                     pElement = ifcDesign.buyRoot<IfcFlowMovingDevice>();
-                    pElementType = ifcDesign.buyRoot<IfcCompressorType>();
-                    (pElementType as IfcCompressorType).PredefinedType = IfcCompressorTypeEnum.USERDEFINED;
+                    pElementType = ifcDesign.buyRoot<IfcPumpType>();
+                    (pElementType as IfcPumpType).PredefinedType = IfcPumpTypeEnum.USERDEFINED;
                     pElementType.ElementType = "USERDEFINED";
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Condenser:
@@ -141,7 +142,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                 case Autodesk.Aec.Building.DatabaseServices.Type.Floor_Drain:
                     pElement = ifcDesign.buyRoot<IfcFlowTerminal>();
                     pElementType = ifcDesign.buyRoot<IfcWasteTerminalType>();
-                    (pElementType as IfcWasteTerminalType).PredefinedType = IfcWasteTerminalTypeEnum.ROOFDRAIN;
+                    (pElementType as IfcWasteTerminalType).PredefinedType = IfcWasteTerminalTypeEnum.FLOORWASTE;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Growth_Cube:
                     pElement = ifcDesign.buyRoot<IfcEnergyConversionDevice>();
@@ -156,10 +157,9 @@ namespace IFCBridge.ZALRIMEX.MEP
                     pElementType.ElementType = "USERDEFINED";
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Laundry_Tray:
-                    pElement = ifcDesign.buyRoot<IfcFlowMovingDevice>();
-                    pElementType = ifcDesign.buyRoot<IfcFanType>();
-                    (pElementType as IfcFanType).PredefinedType = IfcFanTypeEnum.USERDEFINED;
-                    pElementType.ElementType = "USERDEFINED";
+                    pElement = ifcDesign.buyRoot<IfcFlowTerminal>();
+                    pElementType = ifcDesign.buyRoot<IfcSanitaryTerminalType>();
+                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.SINK;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Mechanical_Valve:
                     pElement = ifcDesign.buyRoot<IfcFlowController>();
@@ -167,31 +167,31 @@ namespace IFCBridge.ZALRIMEX.MEP
                     (pElementType as IfcValveType).PredefinedType = IfcValveTypeEnum.FAUCET;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Motor:
-                    pElement = ifcDesign.buyRoot<IfcFlowTreatmentDevice>();
-                    pElementType = ifcDesign.buyRoot<IfcFilterType>();
-                    (pElementType as IfcFilterType).PredefinedType = IfcFilterTypeEnum.USERDEFINED;
+                    pElement = ifcDesign.buyRoot<IfcEnergyConversionDevice>();
+                    pElementType = ifcDesign.buyRoot<IfcElectricMotorType>();
+                    (pElementType as IfcElectricMotorType).PredefinedType = IfcElectricMotorTypeEnum.USERDEFINED;
                     pElementType.ElementType = "USERDEFINED";
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Non_Spring_Loaded_Damper:
-                    pElement = ifcDesign.buyRoot<IfcDistributionControlElement>();
-                    pElementType = ifcDesign.buyRoot<IfcFlowInstrumentType>();
-                    (pElementType as IfcFlowInstrumentType).PredefinedType = IfcFlowInstrumentTypeEnum.USERDEFINED;
+                    pElement = ifcDesign.buyRoot<IfcFlowController>();
+                    pElementType = ifcDesign.buyRoot<IfcDamperType>();
+                    (pElementType as IfcDamperType).PredefinedType = IfcDamperTypeEnum.USERDEFINED;
                     pElementType.ElementType = "USERDEFINED";
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Pedestal_Water_Closet:
                     pElement = ifcDesign.buyRoot<IfcFlowTerminal>();
                     pElementType = ifcDesign.buyRoot<IfcSanitaryTerminalType>();
-                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.SANITARYFOUNTAIN;
+                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.TOILETPAN;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Pipe_Water_Closet:
                     pElement = ifcDesign.buyRoot<IfcFlowTerminal>();
                     pElementType = ifcDesign.buyRoot<IfcSanitaryTerminalType>();
-                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.SANITARYFOUNTAIN;
+                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.TOILETPAN;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Wall_Water_Closet:
                     pElement = ifcDesign.buyRoot<IfcFlowTerminal>();
                     pElementType = ifcDesign.buyRoot<IfcSanitaryTerminalType>();
-                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.SANITARYFOUNTAIN;
+                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.TOILETPAN;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Propeller_Fan:
                     pElement = ifcDesign.buyRoot<IfcFlowMovingDevice>();
@@ -199,9 +199,9 @@ namespace IFCBridge.ZALRIMEX.MEP
                     (pElementType as IfcFanType).PredefinedType = IfcFanTypeEnum.PROPELLORAXIAL;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Pump:
-                    pElement = ifcDesign.buyRoot<IfcEnergyConversionDevice>();
-                    pElementType = ifcDesign.buyRoot<IfcSpaceHeaterType>();
-                    (pElementType as IfcSpaceHeaterType).PredefinedType = IfcSpaceHeaterTypeEnum.USERDEFINED;
+                    pElement = ifcDesign.buyRoot<IfcFlowMovingDevice>();
+                    pElementType = ifcDesign.buyRoot<IfcPumpType>();
+                    (pElementType as IfcPumpType).PredefinedType = IfcPumpTypeEnum.USERDEFINED;
                     pElementType.ElementType = "USERDEFINED";
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Pump_Controller:
@@ -238,7 +238,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                 case Autodesk.Aec.Building.DatabaseServices.Type.Sprinkler:
                     pElement = ifcDesign.buyRoot<IfcFlowTerminal>();
                     pElementType = ifcDesign.buyRoot<IfcFireSuppressionTerminalType>();
-                    (pElementType as IfcFireSuppressionTerminalType).PredefinedType = IfcFireSuppressionTerminalTypeEnum.HOSEREEL;
+                    (pElementType as IfcFireSuppressionTerminalType).PredefinedType = IfcFireSuppressionTerminalTypeEnum.SPRINKLER;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Steam_Humidifier:
                     pElement = ifcDesign.buyRoot<IfcEnergyConversionDevice>();
@@ -254,6 +254,9 @@ namespace IFCBridge.ZALRIMEX.MEP
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Water_Softener:
                     pElement = ifcDesign.buyRoot<IfcFlowTreatmentDevice>();
+                    pElementType = ifcDesign.buyRoot<IfcFilterType>();
+                    (pElementType as IfcFilterType).PredefinedType = IfcFilterTypeEnum.USERDEFINED;
+                    pElementType.ElementType = "USERDEFINED";
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Three_Way_Mechanical:
                     pElement = ifcDesign.buyRoot<IfcFlowController>();
@@ -266,10 +269,9 @@ namespace IFCBridge.ZALRIMEX.MEP
                     (pElementType as IfcValveType).PredefinedType = IfcValveTypeEnum.SAFETYCUTOFF;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Instantaneous_Water_Heater:
-                    pElement = ifcDesign.buyRoot<IfcFlowMovingDevice>();
-                    pElementType = ifcDesign.buyRoot<IfcPumpType>();
-                    (pElementType as IfcPumpType).PredefinedType = IfcPumpTypeEnum.USERDEFINED;
-                    pElementType.ElementType = "USERDEFINED";
+                    pElement = ifcDesign.buyRoot<IfcEnergyConversionDevice>();
+                    pElementType = ifcDesign.buyRoot<IfcBoilerType>();
+                    (pElementType as IfcBoilerType).PredefinedType = IfcBoilerTypeEnum.WATER;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Perimeter_Baseboard_Heater:
                     pElement = ifcDesign.buyRoot<IfcEnergyConversionDevice>();
@@ -296,7 +298,7 @@ namespace IFCBridge.ZALRIMEX.MEP
                 case Autodesk.Aec.Building.DatabaseServices.Type.Urinal:
                     pElement = ifcDesign.buyRoot<IfcFlowTerminal>();
                     pElementType = ifcDesign.buyRoot<IfcSanitaryTerminalType>();
-                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.SINK;
+                    (pElementType as IfcSanitaryTerminalType).PredefinedType = IfcSanitaryTerminalTypeEnum.URINAL;
                     break;
                 case Autodesk.Aec.Building.DatabaseServices.Type.Sprinkler_Head:
                     pElement = ifcDesign.buyRoot<IfcFlowTerminal>();
